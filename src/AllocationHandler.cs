@@ -1,0 +1,3 @@
+namespace GeneralUtilities {
+    public delegate T AllocationHandler<T>();
+}

@@ -1,0 +1,5 @@
+namespace GeneralUtilities {
+    public enum AuctionState {
+        Open = 0, Closed = 1
+    }
+}

@@ -1,0 +1,12 @@
+namespace ClientUtilities
+{
+    public class ClassMain
+    {
+        #region Constructors
+
+        public ClassMain()
+        {
+        }
+        #endregion
+    }
+}

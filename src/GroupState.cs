@@ -1,0 +1,5 @@
+namespace GeneralUtilities {
+    public enum GroupState {
+        Open, Paused, Resumed, Closed, Admin
+    }
+}

@@ -1,0 +1,5 @@
+namespace GeneralUtilities {
+    public enum GroupType {
+        Solo, Choice, AllForOneMoney, XTimesTheMoney
+    }
+}

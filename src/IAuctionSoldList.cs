@@ -1,0 +1,9 @@
+using System.Data;
+
+namespace GeneralUtilities 
+{
+    public interface IAuctionSoldList
+    {
+        DataTable CreateAuctionSoldList(string AucNum);
+    }
+}

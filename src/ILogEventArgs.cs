@@ -1,0 +1,5 @@
+namespace GeneralUtilities {
+    public interface ILogEventArgs {
+        string ToString();
+    }
+}

@@ -1,0 +1,5 @@
+namespace GeneralUtilities {
+    public enum MLConnectionState {
+        Connected, Disconnected
+    };
+}

@@ -1,0 +1,5 @@
+namespace GeneralUtilities {
+    public enum MessageType {
+        Admin = 0, User = 1, LastCall = 2
+    }
+}

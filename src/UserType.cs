@@ -1,0 +1,5 @@
+namespace GeneralUtilities {
+    public enum UserType {
+        Admin = 0, Bidder = 1, Demo = 2
+    }
+}
