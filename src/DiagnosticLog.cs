@@ -27,7 +27,7 @@ namespace GeneralUtilities {
             public static bool _enabled = false;
             // these members are read-only / constants.
             public static readonly int FlushPeriod = 0;
-            public static readonly EventType EventTypesToLog = EventType.Off;
+            public static readonly EventType EventTypesToLog = EventType.Nothing;
             public static readonly bool LogEventData = false;
             public static readonly long TruncateThreshold = 0;
             public static readonly string LogFileFolderPath = null;

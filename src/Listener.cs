@@ -8,8 +8,6 @@ using System.Runtime.Serialization.Formatters.Binary;
 
 namespace GeneralUtilities
 {
-  public delegate void BroadcastEventHandler(object o);
-
   /// <summary>
   /// Provides a simple interface for registering interest in and receiving events
   /// broadcast by the server.
