@@ -255,7 +255,14 @@ namespace GeneralUtilities
         {
             if (ctr != null)
             {
-                ctr.RemoveInstance();
+                try
+                {
+                    ctr.RemoveInstance();
+                }
+                catch
+                {
+                    // Don't let an exception thrown based upon counters to prevent service from running!
+                }
                 ctr.Dispose();
                 ctr = null;
             }
