@@ -197,9 +197,8 @@ namespace GeneralUtilities {
                         }
                     }
                 } catch (Exception err) {
-                    // An exception here leaves logging enabled, so later flushes may fail and
-                    // report to the event log.
                     LogWriteFailure("Failure ensuring log directory exists: logDir = '{0}', exception: {1}", logDir, err);
+                    LogConfig.Enabled = false;
                 }
 
                 // Reported in the opening log line so a reader can tell the previous contents were
@@ -236,6 +235,7 @@ namespace GeneralUtilities {
                     // Both hooks flush whatever is still queued when the process or domain goes
                     // away.
                     AppDomain.CurrentDomain.ProcessExit += new EventHandler(OnProcessExit);
+                    AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(OnUnhandledException);
                     // set a timer to flush the log at configured interval
                     s_timerHandler = new TimerCallback(OnFlushTimer);
                     // The timer fires once and OnFlushTimer re-arms it, so flushes never overlap
