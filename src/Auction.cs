@@ -31,10 +31,8 @@ namespace GeneralUtilities
         {
             this.auctionID = aucID;
             this.auctionDescription = aucDescr;
-            // lots and unSoldLots are the same dictionary, and nothing here removes sold lots from
-            // it, so UnSoldLots also holds the sold ones.
             this.lots = lts;
-            this.unSoldLots = lts;
+            this.unSoldLots = new Dictionary<string, Lot>(lts);
             this.groups = grps;
             // Throws KeyNotFoundException when the start group key is not in grps.
             Group g = this.groups[defStrtGrp];
@@ -78,6 +76,7 @@ namespace GeneralUtilities
                             // Status is set before Add, so a duplicate key in soldLots leaves the
                             // lot marked sold but throws.
                             soldLots.Add(kvp.Value.LotNumber, kvp.Value);
+                            unSoldLots.Remove(kvp.Value.LotNumber);
                         }
                         else { throw new ZaldarenLiveAppException("Cannot sell this lot ... lot is already sold!!!"); }
                     }
@@ -100,6 +99,7 @@ namespace GeneralUtilities
                         {
                             kvp.Value.SoldStatus = LotSoldStatus.Sold;
                             soldLots.Add(kvp.Value.LotNumber, kvp.Value);
+                            unSoldLots.Remove(kvp.Value.LotNumber);
                         }
                         else { throw new ZaldarenLiveAppException("Cannot sell this lot ... lot is already sold!!!"); }
                     }
@@ -116,20 +116,26 @@ namespace GeneralUtilities
                 kvp.SoldStatus = LotSoldStatus.Sold;
                 // Throws if GroupLot is null.
                 soldLots.Add(kvp.LotNumber, kvp);
+                unSoldLots.Remove(kvp.LotNumber);
             }
             else { throw new ZaldarenLiveAppException("Cannot sell this lot ... lot is already sold!!!"); }
         }
 
         /// <summary>
-        /// Only removes from soldLots; the lots keep their Sold status, so Sell will still refuse
-        /// them.
+        /// Moves sold lots back from soldLots to unSoldLots and puts them up for sale again.
         /// </summary>
         public void Unsell(Dictionary<string, Lot> unSldLots)
         {
             foreach (KeyValuePair<string, Lot> KVP in unSldLots)
             {
-                //remove lot from soldLots
-                soldLots.Remove(KVP.Value.LotNumber);
+                Lot sold;
+                if (soldLots.TryGetValue(KVP.Value.LotNumber, out sold))
+                {
+                    //remove lot from soldLots
+                    soldLots.Remove(sold.LotNumber);
+                    sold.SoldStatus = LotSoldStatus.ForSale;
+                    unSoldLots.Add(sold.LotNumber, sold);
+                }
             }
         }
 
@@ -200,9 +206,7 @@ namespace GeneralUtilities
         {
             get
             {
-                // These getters only return while the auction is Closed and throw while it is
-                // Open, despite the message text.
-                if (this.AucState == AuctionState.Closed)
+                if (this.AucState != AuctionState.Closed)
                 {
                     return lots;
                 }
@@ -218,16 +222,16 @@ namespace GeneralUtilities
         {
             get
             {
-                if (this.AucState == AuctionState.Closed)
+                if (this.AucState != AuctionState.Closed)
                 {
                     return soldLots;
                 }
                 else
                     throw new ZaldarenLiveAppException("Cannot retrieve soldLots while AuctionState is closed.");
             }
-            // The setters here do nothing; assigned values are discarded.
             set
             {
+                soldLots = value;
             }
         }
 
@@ -238,7 +242,7 @@ namespace GeneralUtilities
         {
             get
             {
-                if (AucState == AuctionState.Closed)
+                if (AucState != AuctionState.Closed)
                 {
                     return unSoldLots;
                 }
@@ -247,6 +251,7 @@ namespace GeneralUtilities
             }
             set
             {
+                unSoldLots = value;
             }
         }
 
@@ -257,13 +262,14 @@ namespace GeneralUtilities
         {
             get
             {
-                if (AucState == AuctionState.Closed)
+                if (AucState != AuctionState.Closed)
                 { return groups; }
                 else
                     throw new ZaldarenLiveAppException("Cannot retrieve groups while AuctionState is closed.");
             }
             set
             {
+                groups = value;
             }
         }
 
