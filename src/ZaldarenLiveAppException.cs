@@ -568,6 +568,11 @@ namespace GeneralUtilities
     public IllegalAuctionStateException():base()
     {
     }
+
+    protected IllegalAuctionStateException(SerializationInfo info, StreamingContext context)
+      : base(info, context)
+    {
+    }
   }
   #endregion
   #region UserLogin exception
