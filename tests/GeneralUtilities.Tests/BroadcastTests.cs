@@ -1,0 +1,151 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+
+namespace GeneralUtilities.Tests
+{
+    public class BroadcastTests
+    {
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
+        private static T Next<T>(BlockingCollection<T> items)
+        {
+            T item;
+            Assert.True(items.TryTake(out item, Wait), "nothing arrived");
+            return item;
+        }
+
+        private static Notifier StartNotifier(int port, BlockingCollection<object> connected)
+        {
+            // Notifier and Listener post to the caller's context; xunit's would wait for them.
+            SynchronizationContext.SetSynchronizationContext(null);
+            Notifier notifier = new Notifier(port);
+            notifier.ClientConnect += delegate(Notifier sender, object id) { connected.Add(id); };
+            notifier.Start();
+            return notifier;
+        }
+
+        private static Listener Connect(int port, object identifier, BlockingCollection<EventArgs> received)
+        {
+            Listener listener = new Listener("127.0.0.1", port);
+            listener.EventReceived += delegate(EventArgs e) { received.Add(e); };
+            if (identifier == null) { listener.Start(); } else { listener.Start(identifier); }
+            return listener;
+        }
+
+        [Fact]
+        public void NotifierBroadcastsToListenerAndBothEndsShutDown()
+        {
+            const int port = 47301;
+            BlockingCollection<object> connected = new BlockingCollection<object>();
+            Notifier notifier = StartNotifier(port, connected);
+            Assert.Throws<InvalidOperationException>(() => notifier.Start());
+
+            BlockingCollection<EventArgs> received = new BlockingCollection<EventArgs>();
+            Listener listener = Connect(port, "client-1", received);
+            Assert.Equal("client-1", Next(connected));
+            Assert.Equal(Listener.State.Running, listener.ListenerState);
+
+            Guid bidGuid = Guid.NewGuid();
+            notifier.Notify(new BidChangedEventArgs(new Bid("B", "alice", 15f, BidType.Internet, new Ask(20f, 5f, AskType.NewAsk)), bidGuid));
+            BidChangedEventArgs bid = Assert.IsType<BidChangedEventArgs>(Next(received));
+            Assert.Equal("alice", bid.NewBid.UserName);
+            Assert.Equal(20f, bid.NewBid.NewAsk.AskAmount);
+            Assert.Equal(bidGuid, bid.CurBidGuid);
+
+            // Larger than one transmit buffer (8192 bytes by default).
+            string text = new string('z', 30000);
+            notifier.Notify(new MessageSentEventArgs("admin", "all", MessageType.Admin, text));
+            Assert.Equal(text, Assert.IsType<MessageSentEventArgs>(Next(received)).MessageText);
+
+            listener.Shutdown();
+            Assert.Equal(Listener.State.Shutdown, listener.ListenerState);
+            notifier.Shutdown();
+            using (TcpClient late = new TcpClient())
+            {
+                Assert.Throws<SocketException>(() => late.Connect("127.0.0.1", port));
+            }
+        }
+
+        [Fact]
+        public void FilterChoosesClientsAndADepartedClientIsDropped()
+        {
+            const int port = 47302;
+            BlockingCollection<object> connected = new BlockingCollection<object>();
+            BlockingCollection<object> gone = new BlockingCollection<object>();
+            Notifier notifier = StartNotifier(port, connected);
+            notifier.ClientDisconnect += delegate(Notifier sender, object id) { gone.Add(id); };
+
+            BlockingCollection<EventArgs> toA = new BlockingCollection<EventArgs>();
+            BlockingCollection<EventArgs> toDefault = new BlockingCollection<EventArgs>();
+            Listener a = Connect(port, "a", toA);
+            Assert.Equal("a", Next(connected));
+            Listener other = Connect(port, null, toDefault);
+            DefaultClientIdentifier id2 = Assert.IsType<DefaultClientIdentifier>(Next(connected));
+            Assert.Equal(Environment.MachineName, id2.HostName);
+
+            Assert.Throws<ArgumentNullException>(() => notifier.Notify(new AppLogEventArgs("none"), null));
+            notifier.Notify(new AppLogEventArgs("only a"), delegate(object id, EventArgs e) { return "a".Equals(id); });
+            notifier.Notify(new AppLogEventArgs("everyone"));
+            Assert.Equal("only a", ((AppLogEventArgs)Next(toA)).ThisLog);
+            Assert.Equal("everyone", ((AppLogEventArgs)Next(toA)).ThisLog);
+            Assert.Equal("everyone", ((AppLogEventArgs)Next(toDefault)).ThisLog);
+
+            a.Shutdown();
+            object dropped = null;
+            for (int i = 0; i < 100 && dropped == null; i++)
+            {
+                notifier.Notify(new AppLogEventArgs("ping"));
+                gone.TryTake(out dropped, 100);
+            }
+            Assert.Equal("a", dropped);
+            Assert.Equal("ping", ((AppLogEventArgs)Next(toDefault)).ThisLog);
+
+            other.Shutdown();
+            notifier.Shutdown();
+        }
+
+        [Fact]
+        public void CountersFollowTheNotifierAndListener()
+        {
+            const int port = 47303;
+            int pid = Process.GetCurrentProcess().Id;
+            BlockingCollection<object> connected = new BlockingCollection<object>();
+            Notifier notifier = StartNotifier(port, connected);
+            BlockingCollection<EventArgs> received = new BlockingCollection<EventArgs>();
+            Listener listener = Connect(port, "c", received);
+            Next(connected);
+            notifier.Notify(new AppLogEventArgs("counted"));
+            Next(received);
+
+            string serverInstance = string.Format("PID-{0}:{1}:{2}", pid, Environment.MachineName, port);
+            string clientInstance = string.Format("PID-{0}:127.0.0.1:{1}", pid, port);
+            Assert.Equal(1, Read("Zaldaren Live Notifier", "State", serverInstance));
+            Assert.Equal(1, Read("Zaldaren Live Notifier", "Clients Connected", serverInstance));
+            Assert.Equal(16, Read("Zaldaren Live Notifier", "Initially Pooled Buffers", serverInstance));
+            Assert.Equal(1, Read("Zaldaren Live Listener", "State", clientInstance));
+            Assert.Equal(1, Read("Zaldaren Live Listener", "Messages Received", clientInstance));
+            Stopwatch clock = Stopwatch.StartNew();
+            while (Read("Zaldaren Live Notifier", "Client Messages Transmitted", serverInstance) == 0 && clock.Elapsed < Wait)
+            {
+                Thread.Sleep(20);
+            }
+            Assert.Equal(1, Read("Zaldaren Live Notifier", "Client Messages Transmitted", serverInstance));
+            Assert.Equal(0, Read("Zaldaren Live Notifier", "Buffers In-Use", serverInstance));
+
+            listener.Shutdown();
+            notifier.Shutdown();
+        }
+
+        private static long Read(string category, string counter, string instance)
+        {
+            using (PerformanceCounter reader = new PerformanceCounter(category, counter, instance, true))
+            {
+                return reader.RawValue;
+            }
+        }
+    }
+}
