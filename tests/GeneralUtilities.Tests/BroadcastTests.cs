@@ -129,12 +129,12 @@ namespace GeneralUtilities.Tests
             Assert.Equal(1, Read("Zaldaren Live Listener", "State", clientInstance));
             Assert.Equal(1, Read("Zaldaren Live Listener", "Messages Received", clientInstance));
             Stopwatch clock = Stopwatch.StartNew();
-            while (Read("Zaldaren Live Notifier", "Client Messages Transmitted", serverInstance) == 0 && clock.Elapsed < Wait)
+            while (Read("Zaldaren Live Notifier", "Buffers In-Use", serverInstance) != 0 && clock.Elapsed < Wait)
             {
                 Thread.Sleep(20);
             }
-            Assert.Equal(1, Read("Zaldaren Live Notifier", "Client Messages Transmitted", serverInstance));
             Assert.Equal(0, Read("Zaldaren Live Notifier", "Buffers In-Use", serverInstance));
+            Assert.Equal(1, Read("Zaldaren Live Notifier", "Client Messages Transmitted", serverInstance));
 
             listener.Shutdown();
             notifier.Shutdown();
