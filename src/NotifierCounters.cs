@@ -242,6 +242,7 @@ namespace GeneralUtilities
         /// </summary>
         public void Dispose()
         {
+            _countersOpened = false;
             DisposeCounter(ref _notifierState);
             DisposeCounter(ref _messagesTransmitted);
             DisposeCounter(ref _messagesTransmittedPerSec);

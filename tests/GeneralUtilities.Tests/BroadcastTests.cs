@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Net.Sockets;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using Xunit;
 
@@ -138,6 +139,38 @@ namespace GeneralUtilities.Tests
 
             listener.Shutdown();
             notifier.Shutdown();
+        }
+
+        [Fact]
+        public void ShutdownWithEventsStillQueuedClosesTheSlowClient()
+        {
+            const int port = 47304;
+            BlockingCollection<object> connected = new BlockingCollection<object>();
+            Notifier notifier = StartNotifier(port, connected);
+            using (TcpClient slow = new TcpClient())
+            {
+                slow.ReceiveBufferSize = 4096;
+                slow.Connect("127.0.0.1", port);
+                NetworkStream stream = slow.GetStream();
+                new BinaryFormatter().Serialize(stream, "slow");
+                Assert.Equal("slow", Next(connected));
+
+                string text = new string('q', 100000);
+                for (int i = 0; i < 30; i++)
+                {
+                    notifier.Notify(new MessageSentEventArgs("admin", "slow", MessageType.Admin, text));
+                }
+                notifier.Shutdown();
+
+                // The server shut the socket down, so the stream ends; the sends still
+                // in flight complete after the counters are gone.
+                stream.ReadTimeout = (int)Wait.TotalMilliseconds;
+                byte[] buffer = new byte[65536];
+                while (stream.Read(buffer, 0, buffer.Length) > 0)
+                {
+                }
+                Thread.Sleep(500);
+            }
         }
 
         private static long Read(string category, string counter, string instance)
