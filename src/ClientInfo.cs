@@ -66,6 +66,7 @@ namespace GeneralUtilities {
             _notifier._perfCounters.RecordInitiallyPooledBuffers(
                 NotifierConfig.InitialTransmitBufferCount);
 
+            _notifier.RegisterClient(this);
             ClientHandshakeHandler handshakeHandler =
                 new ClientHandshakeHandler(this);
             handshakeHandler.InitiateHandshake();

@@ -385,10 +385,9 @@ namespace GeneralUtilities {
                     return;
                 }
 
-                // The client is added before the next accept starts, so a client is always
-                // registered before notifications can reach it.
-                ClientInfo newClient = new ClientInfo(this, clientSocket);
-                RegisterClient(newClient);
+                // The client registers itself before its handshake starts, so a client is always
+                // registered before ClientConnect is raised for it.
+                new ClientInfo(this, clientSocket);
                 
                 // we need to start the next async accept so that we continue to service
                 // new clients for this notifier instance.

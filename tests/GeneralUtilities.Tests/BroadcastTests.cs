@@ -91,8 +91,10 @@ namespace GeneralUtilities.Tests
             Assert.Throws<ArgumentNullException>(() => notifier.Notify(new AppLogEventArgs("none"), null));
             notifier.Notify(new AppLogEventArgs("only a"), delegate(object id, EventArgs e) { return "a".Equals(id); });
             notifier.Notify(new AppLogEventArgs("everyone"));
-            Assert.Equal("only a", ((AppLogEventArgs)Next(toA)).ThisLog);
-            Assert.Equal("everyone", ((AppLogEventArgs)Next(toA)).ThisLog);
+            // With no context each event is raised on its own pool thread, so their order may differ.
+            string[] forA = { ((AppLogEventArgs)Next(toA)).ThisLog, ((AppLogEventArgs)Next(toA)).ThisLog };
+            Array.Sort(forA);
+            Assert.Equal(new[] { "everyone", "only a" }, forA);
             Assert.Equal("everyone", ((AppLogEventArgs)Next(toDefault)).ThisLog);
 
             a.Shutdown();
