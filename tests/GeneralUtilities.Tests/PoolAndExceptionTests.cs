@@ -59,15 +59,9 @@ namespace GeneralUtilities.Tests
         [MemberData(nameof(Exceptions))]
         public void ExceptionKeepsItsMessageAcrossTheFormatter(ZaldarenLiveAppException sent)
         {
-            BinaryFormatter formatter = new BinaryFormatter();
-            using (MemoryStream stream = new MemoryStream())
-            {
-                formatter.Serialize(stream, sent);
-                stream.Position = 0;
-                object back = formatter.Deserialize(stream);
-                Assert.IsType(sent.GetType(), back);
-                Assert.Equal(sent.Message, ((Exception)back).Message);
-            }
+            object back = RoundTrip(sent);
+            Assert.IsType(sent.GetType(), back);
+            Assert.Equal(sent.Message, ((Exception)back).Message);
         }
 
         [Fact]
@@ -76,14 +70,19 @@ namespace GeneralUtilities.Tests
             Assert.Equal("Redundant bidder - alice already has the high bid", new BidderRedundancyException("alice").Message);
             Assert.Equal("State change has caused an error - AuctionState cannot be changed from Closed to Open!",
                 new AuctionStateException("Open", "Closed").Message);
+            AskAmountException back = (AskAmountException)RoundTrip(new AskAmountException(12.5f, 20f));
+            Assert.Equal(12.5f, back.ProposedAmount);
+            Assert.Equal(20f, back.CurrentBidAmount);
+        }
+
+        private static object RoundTrip(object sent)
+        {
             BinaryFormatter formatter = new BinaryFormatter();
             using (MemoryStream stream = new MemoryStream())
             {
-                formatter.Serialize(stream, new AskAmountException(12.5f, 20f));
+                formatter.Serialize(stream, sent);
                 stream.Position = 0;
-                AskAmountException back = (AskAmountException)formatter.Deserialize(stream);
-                Assert.Equal(12.5f, back.ProposedAmount);
-                Assert.Equal(20f, back.CurrentBidAmount);
+                return formatter.Deserialize(stream);
             }
         }
     }
