@@ -164,15 +164,14 @@ namespace GeneralUtilities
             switch (AucState)
             {
                 case AuctionState.Open:
-                    // Closing requires the current group to be Closed; Paused, Resumed and unknown
-                    // states leave the auction Open without error.
+                    // Closing requires the current group to be Closed; any other state refuses it.
                     switch (currentGroup.GroupState)
                     {
                         case GroupState.Closed: aucState = AuctionState.Closed;
                             break;
                         case GroupState.Open: throw new ZaldarenLiveAppException("ZaldarenLiveAppException ~ Cannot close auction while group is open!");
-                        case GroupState.Paused: break;
-                        case GroupState.Resumed: break;
+                        case GroupState.Paused: throw new ZaldarenLiveAppException("ZaldarenLiveAppException ~ Cannot close auction while group is paused!");
+                        case GroupState.Resumed: throw new ZaldarenLiveAppException("ZaldarenLiveAppException ~ Cannot close auction while group is resumed!");
                         case GroupState.Admin: throw new ZaldarenLiveAppException("ZaldarenLiveAppException ~ Cannot close auction while group is in Admin mode!");
                         default: break;
                     }

@@ -150,6 +150,9 @@ namespace GeneralUtilities {
         private static Queue<string>[] s_logQueues = null;
         private static int s_activeQIndex = 0;
         private static object s_writerLock = null;
+        // Lets one flush run at a time, so no flusher swaps the queues back while another still
+        // empties the inactive one.
+        private static readonly object s_flushLock = new object();
         private static Timer s_flushTimer;
         private static TimerCallback s_timerHandler;
 
@@ -290,6 +293,7 @@ namespace GeneralUtilities {
         private static void FlushLog(FlushContext ctx) {
             // Only the swap happens under the writer lock; the file write runs outside it, so
             // loggers are not held back by disk I/O.
+            Monitor.Enter(s_flushLock);
             try {
                 Queue<string> curActiveQ;
                 lock (s_writerLock) {
@@ -306,7 +310,14 @@ namespace GeneralUtilities {
                 }
                 
                 // need system wide mutex
-                if (s_logFlushLock.WaitOne(LOCK_TIMEOUT, false)) {
+                bool acquired;
+                try {
+                    acquired = s_logFlushLock.WaitOne(LOCK_TIMEOUT, false);
+                } catch (AbandonedMutexException) {
+                    // Its last owner died holding it; the mutex now belongs to this thread.
+                    acquired = true;
+                }
+                if (acquired) {
                     try {
                         // The named mutex keeps other processes that share the log name from
                         // writing to the file at the same time.
@@ -329,6 +340,8 @@ namespace GeneralUtilities {
                 }
             } catch (Exception err) {
                 LogWriteFailure("Exception encountered flushing logfile: {0}", err);
+            } finally {
+                Monitor.Exit(s_flushLock);
             }
         }
 

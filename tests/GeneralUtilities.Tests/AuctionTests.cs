@@ -75,7 +75,7 @@ namespace GeneralUtilities.Tests
             bundle.Admin();
             Assert.Throws<ZaldarenLiveAppException>(() => auction.Close());
             bundle.Pause();
-            auction.Close();
+            Assert.Throws<ZaldarenLiveAppException>(() => auction.Close());
             Assert.Equal(AuctionState.Open, auction.AucState);
         }
 
