@@ -52,6 +52,7 @@ namespace GeneralUtilities {
             _clientDead = false;
             _socket = socket;
             _formatter = new BinaryFormatter();
+            _formatter.Binder = new BroadcastTypeBinder();
             _transmitQueue = new Queue<TransmitRequest>(16);
             _transmitQueueLock = new object();
             _retryCallback = new TimerCallback(OnRetryTimerCallback);
@@ -331,6 +332,7 @@ namespace GeneralUtilities {
                     "Notifier.ClientInfo.Shutdown(hashcode = 0x{0:x}): exception encountered during socket shutdown: {1}",
                     this.GetHashCode(), shutDownExc);
             }
+            _socket.Close();
 
             _notifier._perfCounters.ClientDropped();
         }
@@ -404,6 +406,7 @@ namespace GeneralUtilities {
                         EventType.Error,
                         "ClientHandshakeHandler.ReadClientID(client = 0x{0:x}): exception encountered: {1}",
                         _clientInfo.GetHashCode(), e);
+                    _clientInfo.Shutdown(false);
                 }
                 return;
             }

@@ -81,6 +81,7 @@ namespace GeneralUtilities
       this._host = host;
       this._port = port;
       this._formatter = new BinaryFormatter();
+      this._formatter.Binder = new BroadcastTypeBinder();
       this._ioThread = new Thread(new ThreadStart(IoThreadProc));
       this._ioThread.Name = "NotificationManager.Listener";
       this._ioThread.IsBackground = true;
@@ -153,16 +154,26 @@ namespace GeneralUtilities
         throw new Exception("Failed to resolve specified host name.");
       }
 
-      IPAddress ip = iphe.AddressList[0];
+      // The Notifier listens on IPv4, so an IPv4 address is taken before any other.
+      IPAddress ip = Array.Find(iphe.AddressList, delegate(IPAddress a) { return a.AddressFamily == AddressFamily.InterNetwork; }) ?? iphe.AddressList[0];
       IPEndPoint ipe = new IPEndPoint(ip, _port);
 
       _socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-      _socket.Connect(ipe);
-      _socketStream = new NetworkStream(_socket, true);
+      try
+      {
+        _socket.Connect(ipe);
+        _socketStream = new NetworkStream(_socket, true);
 
-      object clientIdentifier = identifier != null ? identifier : new DefaultClientIdentifier();
-      _formatter.Serialize(_socketStream, clientIdentifier);
-      _socketStream.Flush();
+        object clientIdentifier = identifier != null ? identifier : new DefaultClientIdentifier();
+        _formatter.Serialize(_socketStream, clientIdentifier);
+        _socketStream.Flush();
+      }
+      catch
+      {
+        // Start failed and the state stays Ready, so the socket is closed here.
+        _socket.Close();
+        throw;
+      }
 
       DiagnosticLog.Log(EventType.Information, "Listener.Start: initialization complete, starting I/O thread");
 
@@ -254,7 +265,8 @@ namespace GeneralUtilities
     {
       DiagnosticLog.Log(EventType.Information, "Listener.Shutdown: called");
 
-      if (_state != State.Running)
+      // After the I/O thread stopped on an error the state is Shutdown, but nothing is released yet.
+      if (_state == State.Ready || _perfCounters == null)
       {
         return;
       }

@@ -394,6 +394,14 @@ namespace GeneralUtilities {
                 _acceptSocket.BeginAccept(new AsyncCallback(OnAccept), null);
             } catch (Exception err) {
                 DiagnosticLog.Log(EventType.Error, "Notifier.OnAccept: exception encountered: {0}", err);
+                // one failed accept must not stop the notifier from accepting further clients.
+                if (_state == State.Running) {
+                    try {
+                        _acceptSocket.BeginAccept(new AsyncCallback(OnAccept), null);
+                    } catch (ObjectDisposedException) {
+                        // Shutdown closed the accept socket meanwhile.
+                    }
+                }
             }
         }
 

@@ -116,6 +116,13 @@ namespace GeneralUtilities.Tests
         {
             const int port = 47303;
             int pid = Process.GetCurrentProcess().Id;
+            string serverInstance = string.Format("PID-{0}:{1}:{2}", pid, Environment.MachineName, port);
+            string clientInstance = string.Format("PID-{0}:127.0.0.1:{1}", pid, port);
+            // Mono keeps one value per counter for all instances, so other tests' counts are the baseline.
+            long clients = Read("Zaldaren Live Notifier", "Clients Connected", serverInstance);
+            long buffers = Read("Zaldaren Live Notifier", "Buffers In-Use", serverInstance);
+            long transmitted = Read("Zaldaren Live Notifier", "Client Messages Transmitted", serverInstance);
+            long receivedCount = Read("Zaldaren Live Listener", "Messages Received", clientInstance);
             BlockingCollection<object> connected = new BlockingCollection<object>();
             Notifier notifier = StartNotifier(port, connected);
             BlockingCollection<EventArgs> received = new BlockingCollection<EventArgs>();
@@ -124,20 +131,14 @@ namespace GeneralUtilities.Tests
             notifier.Notify(new AppLogEventArgs("counted"));
             Next(received);
 
-            string serverInstance = string.Format("PID-{0}:{1}:{2}", pid, Environment.MachineName, port);
-            string clientInstance = string.Format("PID-{0}:127.0.0.1:{1}", pid, port);
             Assert.Equal(1, Read("Zaldaren Live Notifier", "State", serverInstance));
-            Assert.Equal(1, Read("Zaldaren Live Notifier", "Clients Connected", serverInstance));
+            Assert.Equal(clients + 1, Read("Zaldaren Live Notifier", "Clients Connected", serverInstance));
             Assert.Equal(16, Read("Zaldaren Live Notifier", "Initially Pooled Buffers", serverInstance));
             Assert.Equal(1, Read("Zaldaren Live Listener", "State", clientInstance));
-            Assert.Equal(1, Read("Zaldaren Live Listener", "Messages Received", clientInstance));
-            Stopwatch clock = Stopwatch.StartNew();
-            while (Read("Zaldaren Live Notifier", "Buffers In-Use", serverInstance) != 0 && clock.Elapsed < Wait)
-            {
-                Thread.Sleep(20);
-            }
-            Assert.Equal(0, Read("Zaldaren Live Notifier", "Buffers In-Use", serverInstance));
-            Assert.Equal(1, Read("Zaldaren Live Notifier", "Client Messages Transmitted", serverInstance));
+            Assert.Equal(receivedCount + 1, Read("Zaldaren Live Listener", "Messages Received", clientInstance));
+            WaitUntil(() => Read("Zaldaren Live Notifier", "Buffers In-Use", serverInstance) == buffers);
+            Assert.Equal(buffers, Read("Zaldaren Live Notifier", "Buffers In-Use", serverInstance));
+            Assert.Equal(transmitted + 1, Read("Zaldaren Live Notifier", "Client Messages Transmitted", serverInstance));
 
             listener.Shutdown();
             notifier.Shutdown();
@@ -172,6 +173,67 @@ namespace GeneralUtilities.Tests
                 {
                 }
                 Thread.Sleep(500);
+            }
+        }
+
+        [Serializable]
+        public class ForeignEvent : EventArgs
+        {
+        }
+
+        [Fact]
+        public void TypesFromOutsideTheLibraryAreRefusedAtBothEnds()
+        {
+            const int port = 47305;
+            BlockingCollection<object> connected = new BlockingCollection<object>();
+            Notifier notifier = StartNotifier(port, connected);
+            BlockingCollection<EventArgs> received = new BlockingCollection<EventArgs>();
+
+            // The server refuses the identifier and drops the client, whose stream then ends.
+            Listener stranger = Connect(port, new ForeignEvent(), received);
+            WaitForShutdown(stranger);
+
+            Listener client = Connect(port, "c", received);
+            Assert.Equal("c", Next(connected));
+            notifier.Notify(new ForeignEvent());
+            WaitForShutdown(client);
+            Assert.Empty(received);
+            Assert.Empty(connected);
+            notifier.Shutdown();
+        }
+
+        [Fact]
+        public void AConnectionResetBeforeItsAcceptDoesNotStopTheNext()
+        {
+            const int port = 47306;
+            BlockingCollection<object> connected = new BlockingCollection<object>();
+            Notifier notifier = StartNotifier(port, connected);
+            for (int i = 0; i < 5; i++)
+            {
+                using (TcpClient reset = new TcpClient())
+                {
+                    reset.LingerState = new LingerOption(true, 0);
+                    reset.Connect("127.0.0.1", port);
+                }
+            }
+            Listener listener = Connect(port, "after", new BlockingCollection<EventArgs>());
+            Assert.Equal("after", Next(connected));
+            listener.Shutdown();
+            notifier.Shutdown();
+        }
+
+        private static void WaitForShutdown(Listener listener)
+        {
+            WaitUntil(() => listener.ListenerState == Listener.State.Shutdown);
+            Assert.Equal(Listener.State.Shutdown, listener.ListenerState);
+        }
+
+        private static void WaitUntil(Func<bool> done)
+        {
+            Stopwatch clock = Stopwatch.StartNew();
+            while (!done() && clock.Elapsed < Wait)
+            {
+                Thread.Sleep(20);
             }
         }
 
