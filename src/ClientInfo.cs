@@ -181,7 +181,7 @@ namespace GeneralUtilities {
             lock (_transmitQueueLock) {
                 if (_transmitQueue.Count > 0) {
                     transmitRequest = _transmitQueue.Peek();
-                    if (transmitRequest._failureCount >= 3) {
+                    if (transmitRequest._failureCount >= TransmitRequest.MAX_ERRORS_ALLOWED) {
                         internalFail = true;
                     }
                     else if (transmitRequest._bytesRemaining <= 0) {
@@ -363,7 +363,7 @@ namespace GeneralUtilities {
 
             internal ClientHandshakeHandler(ClientInfo clientInfo) {
                 _clientInfo = clientInfo;
-                _receiveBuf = new byte[1024];
+                _receiveBuf = new byte[HANDSHAKE_BUF_MAX];
             }
 
             internal void InitiateHandshake() 
