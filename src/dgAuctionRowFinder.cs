@@ -33,8 +33,8 @@ namespace GeneralUtilities
               [dgAuc.DataSource, dgAuc.DataMember];
             // Cast Data RowView ojbect to a DataRow View 
             DataRowView drview = (DataRowView)cm.Current;
-            // And then cast the RowView to a DataRow object        
-            return (DataRow)drview.Row;
+            // And then return the DataRow behind the RowView
+            return drview.Row;
         }
 
         /// <summary>
@@ -51,8 +51,8 @@ namespace GeneralUtilities
               [dgvAuc.DataSource, dgvAuc.DataMember];
             // Cast Data RowView ojbect to a DataRow View 
             DataRowView drview = (DataRowView)cm.Current;
-            // And then cast the RowView to a DataRow object        
-            return (DataRow)drview.Row;
+            // And then return the DataRow behind the RowView
+            return drview.Row;
         }
 
         public static Bid CurrentBid(DataGrid dgAuc)
@@ -61,8 +61,7 @@ namespace GeneralUtilities
             CurrencyManager cm = (CurrencyManager)dgAuc.BindingContext
               [dgAuc.DataSource, dgAuc.DataMember];
             // Cast the current object to a Bid
-            Bid bid = (Bid)cm.Current;  // ref Zaldaren.Bid class for complete discussion
-            return bid;
+            return (Bid)cm.Current;  // ref Zaldaren.Bid class for complete discussion
         }
     }
 }
