@@ -15,10 +15,6 @@ namespace GeneralUtilities
         private string image;
         private Lot groupLot;
         private Dictionary<string, Lot> lotList;
-        /// <summary>
-        /// Both lot fields end up pointing at the dictionary passed to the constructor.
-        /// </summary>
-        private Dictionary<string, Lot> tempLotList;
         private BindingList<Bid> bidList;
 
         /// <summary>
@@ -52,11 +48,9 @@ namespace GeneralUtilities
             this.Description = descr;
             this.Image = img;
             this.bidList = new BindingList<Bid>();
-            // This empty dictionary is discarded below; the group shares the caller's dictionary,
-            // so adding or removing lots here changes the caller's too.
-            this.lotList = new Dictionary<string, Lot>();
-            this.tempLotList = lots;
-            lotList = tempLotList;
+            // The group shares the caller's dictionary, so adding or removing lots here changes
+            // the caller's too.
+            this.lotList = lots;
            
         }
         #endregion
@@ -117,10 +111,6 @@ namespace GeneralUtilities
         /// </summary>
         public override void SetCurrrentBid(Bid setBid)
         {
-            // Read outside the lock, so these amounts may not match the bid that is replaced.
-            float LastBid = CurrentBid.Amount;
-            float NewBid = setBid.Amount;
-
             lock (_setCurrentBidLock)
             {
                 switch (setBid.BdType)

@@ -22,7 +22,6 @@ namespace GeneralUtilities
         private string image;
         private Lot groupLot;
         private Dictionary<string,Lot> lotList;
-        private Dictionary<string,Lot> tempLotList;
         private BindingList<Bid> bidList;
         
         public override string GroupID
@@ -88,10 +87,6 @@ namespace GeneralUtilities
         /// </summary>
         public override void SetCurrrentBid (Bid setBid)
         {
-            // Read outside the lock, so these amounts may not match the bid that is replaced.
-            float LastBid = CurrentBid.Amount;
-            float NewBid = setBid.Amount;
-
             lock (_setCurrentBidLock)
             {
                 switch (setBid.BdType)
@@ -137,11 +132,8 @@ namespace GeneralUtilities
             this.Description = descr;
             this.Image = img;
             this.bidList = new BindingList<Bid>();
-            // Replaced below; the group keeps the caller's dictionary, so lot changes are shared
-            // with it.
-            this.lotList = new Dictionary<string, Lot>();
-            this.tempLotList = chcLots;
-            lotList = tempLotList;
+            // The group keeps the caller's dictionary, so lot changes are shared with it.
+            this.lotList = chcLots;
         }
         
         /// <summary>

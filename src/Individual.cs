@@ -69,9 +69,6 @@ namespace GeneralUtilities {
         }
 
         public override void SetCurrrentBid(Bid setBid) {
-            float bidAmt = CurrentBid.Amount;
-            float setAmt = setBid.Amount;
-
             lock (_setCurrentBidLock) {
                 switch (setBid.BdType) {
                     case BidType.Floor:
