@@ -47,6 +47,6 @@ namespace GeneralUtilities
         {
             get { return askType; }
         }
+        #endregion
     }
 }
-#endregion

@@ -110,13 +110,13 @@ namespace GeneralUtilities
         public void Sell(string strLot)
         {
             // The argument is not used; the current group's GroupLot is sold.
-            Lot kvp = currentGroup.GroupLot;
-            if (kvp.SoldStatus != LotSoldStatus.Sold)
+            Lot groupLot = currentGroup.GroupLot;
+            if (groupLot.SoldStatus != LotSoldStatus.Sold)
             {
-                kvp.SoldStatus = LotSoldStatus.Sold;
+                groupLot.SoldStatus = LotSoldStatus.Sold;
                 // Throws if GroupLot is null.
-                soldLots.Add(kvp.LotNumber, kvp);
-                unSoldLots.Remove(kvp.LotNumber);
+                soldLots.Add(groupLot.LotNumber, groupLot);
+                unSoldLots.Remove(groupLot.LotNumber);
             }
             else { throw new ZaldarenLiveAppException("Cannot sell this lot ... lot is already sold!!!"); }
         }

@@ -10,7 +10,7 @@ namespace GeneralUtilities
     {
         private const string CATEGORY = "Zaldaren Live Notifier";
 
-        private const string NOTIFIFER_STATE = "State";
+        private const string NOTIFIER_STATE = "State";
         private const string CLIENTMESSAGESTRANSMITTED = "Client Messages Transmitted";
         private const string CLIENTMESSAGESTRANSMITTEDPERSEC = "Client Messages Transmitted/sec";
         private const string CLIENTSCONNECTED = "Clients Connected";
@@ -31,7 +31,7 @@ namespace GeneralUtilities
         private static readonly CounterCreationData[] InstallationInfo =
           new CounterCreationData[]{
                                      new CounterCreationData(
-                                         NOTIFIFER_STATE
+                                         NOTIFIER_STATE
                                        , "The state of a server-side notifier (0 = shutdown, 1 = started)."
                                        , PerformanceCounterType.NumberOfItems32
                                        ),
@@ -107,7 +107,7 @@ namespace GeneralUtilities
                   , Process.GetCurrentProcess().Id
                   , Environment.MachineName, port);
                 _notifierState =
-                  new PerformanceCounter(CATEGORY, NOTIFIFER_STATE, instanceName, /*readonly*/false);
+                  new PerformanceCounter(CATEGORY, NOTIFIER_STATE, instanceName, /*readonly*/false);
                 _messagesTransmitted =
                   new PerformanceCounter(CATEGORY, CLIENTMESSAGESTRANSMITTED, instanceName, /*readonly*/false);
                 _messagesTransmittedPerSec =
